@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.Tilemaps;
+
+[CreateAssetMenu]
+public class TileData : ScriptableObject {
+  public TileBase[] tiles;
+}

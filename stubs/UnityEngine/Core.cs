@@ -46,18 +46,15 @@ namespace UnityEngine
         public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
 
         /// <summary>The first component of type T on an active object.</summary>
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (var go in EngineLoop.s_objects.ToArray())
-            {
-                if (!go.activeInHierarchy) { continue; }
-                foreach (var c in go.m_components)
-                {
-                    if (c is T t) { return t; }
-                }
-            }
-            return null;
-        }
+        public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
+
+        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
+
+        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
+
+        private static IEnumerable<Object> FindObjectsOfType(Type type) =>
+            EngineLoop.s_objects.ToArray().Where(go => go.activeInHierarchy)
+                .SelectMany(go => go.m_components).Where(type.IsInstanceOfType);
     }
 
     public class ScriptableObject : Object
@@ -79,9 +76,7 @@ namespace UnityEngine
         public int layer;
         public string tag = "Untagged";
 
-        public GameObject(string name = "GameObject") : this(name, true) { }
-
-        internal GameObject(string name, bool register)
+        public GameObject(string name = "GameObject")
         {
             this.name = name;
             m_transform = new Transform();
@@ -223,6 +218,7 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         internal bool m_enabled = true;
+        internal bool m_live;
 
         public bool enabled
         {
@@ -231,9 +227,11 @@ namespace UnityEngine
             {
                 if (m_enabled == value) { return; }
                 m_enabled = value;
-                if (m_awoken && gameObject.activeInHierarchy)
+                if (value && m_awoken) { EngineLoop.Wake(this); }
+                else if (!value && m_live)
                 {
-                    EngineLoop.Send(this, value ? "OnEnable" : "OnDisable");
+                    m_live = false;
+                    EngineLoop.Send(this, "OnDisable");
                 }
             }
         }
@@ -486,6 +484,7 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Awake once, then OnEnable unless it already ran without an OnDisable since.</summary>
         internal static void Wake(Component c)
         {
             if (c.m_destroyed) { return; }
@@ -494,14 +493,18 @@ namespace UnityEngine
                 c.m_awoken = true;
                 Send(c, "Awake");
             }
-            if (c is Behaviour b && b.m_enabled && c.gameObject.activeInHierarchy) { Send(c, "OnEnable"); }
+            if (c is Behaviour b && b.m_enabled && !b.m_live && c.gameObject.activeInHierarchy)
+            {
+                b.m_live = true;
+                Send(c, "OnEnable");
+            }
         }
 
+        /// <summary>Wakes what is newly active (a moved object may not have woken yet), or disables.</summary>
         internal static void ActivationChanged(GameObject go, bool wasActive)
         {
-            bool now = go.activeInHierarchy;
-            if (now == wasActive) { return; }
-            if (now) { Activate(go); } else { Deactivate(go); }
+            if (go.activeInHierarchy) { Activate(go); }
+            else if (wasActive) { Deactivate(go); }
         }
 
         /// <summary>Awake and OnEnable, parents before children.</summary>
@@ -517,7 +520,11 @@ namespace UnityEngine
             if (!go.m_activeSelf) { return; }
             foreach (var c in go.m_components.ToArray())
             {
-                if (c is Behaviour b && b.m_enabled && b.m_awoken) { Send(c, "OnDisable"); }
+                if (c is Behaviour b && b.m_live)
+                {
+                    b.m_live = false;
+                    Send(c, "OnDisable");
+                }
                 if (c is MonoBehaviour mb) { mb.StopAllCoroutines(); }
             }
             foreach (var child in go.transform.m_children.ToArray()) { Deactivate(child.gameObject); }
@@ -528,7 +535,11 @@ namespace UnityEngine
             if (Object.IsNull(obj)) { return; }
             if (obj is Component c && !(c is Transform))
             {
-                if (c is Behaviour b && b.m_enabled && b.m_awoken && c.gameObject.activeInHierarchy) { Send(c, "OnDisable"); }
+                if (c is Behaviour b && b.m_live)
+                {
+                    b.m_live = false;
+                    Send(c, "OnDisable");
+                }
                 if (c.m_awoken) { Send(c, "OnDestroy"); }
                 Forget(c);
                 c.gameObject.m_components.Remove(c);
@@ -587,7 +598,7 @@ namespace UnityEngine
 
         private static GameObject CloneTree(GameObject source, Dictionary<object, object> map)
         {
-            var copy = new GameObject(source.name, false) { layer = source.layer, tag = source.tag };
+            var copy = new GameObject(source.name) { layer = source.layer, tag = source.tag };
             copy.m_activeSelf = source.m_activeSelf;
             map[source] = copy;
             map[source.transform] = copy.transform;

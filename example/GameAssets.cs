@@ -415,7 +415,7 @@ public static class GameAssets
         move.m_targetTransform = handle.transform;
         move.m_followSpeed = 3;
 
-        var toggle = Obj("Switch", root, -2, -4.9f, GameConstants.Layers.Toggle);
+        var toggle = Obj("Switch", root, -2, -5.1f, GameConstants.Layers.Toggle);
         Vfx(toggle, 1, 0.2f);
         Box(toggle, 1, 0.2f);
         var @switch = toggle.AddComponent<Switch>();

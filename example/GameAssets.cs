@@ -214,8 +214,8 @@ public static class GameAssets
         puck.m_isRiddenAnimatorParam = "IsRidden";
         puck.m_blastLevels = new List<Puck.BlastLevel>
         {
-            new Puck.BlastLevel { MinumumMagnitude = 1, VelModifier = 1.5f, FlashLength = 0.1f, HitstopLength = 0.05f, ScreenShakeIntensity = 5, ScreenShakeDuration = 0.2f },
-            new Puck.BlastLevel { MinumumMagnitude = 6, VelModifier = 2, FlashLength = 0.2f, HitstopLength = 0.1f, ShouldTriggerParticles = true, ScreenShakeIntensity = 15, ScreenShakeDuration = 0.3f },
+            new Puck.BlastLevel { MinumumMagnitude = 0.5f, VelModifier = 1.5f, FlashLength = 0.1f, HitstopLength = 0.05f, ScreenShakeIntensity = 5, ScreenShakeDuration = 0.2f },
+            new Puck.BlastLevel { MinumumMagnitude = 2, VelModifier = 2, FlashLength = 0.2f, HitstopLength = 0.1f, ShouldTriggerParticles = true, ScreenShakeIntensity = 15, ScreenShakeDuration = 0.3f },
         };
         return root;
     }

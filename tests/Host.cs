@@ -1,0 +1,59 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Plays the game through the console host's own commands, as a person at it would.</summary>
+public static class Host
+{
+    public static void Start() => Program.Start();
+
+    public static void Do(params string[] commands)
+    {
+        foreach (var command in commands) { Program.Execute(command); }
+    }
+
+    public static void Tap(int pad, string control) => Do($"press {pad} {control}", $"release {pad} {control}");
+
+    /// <summary>
+    /// Two pads join on the title, claim slots in the lobby and start; the match is live. An arena
+    /// given is the StageManager's debug stage, which it then always picks.
+    /// </summary>
+    public static void PlayMatch(GameObject arena = null)
+    {
+        Start();
+        StageManager.Get().m_debugStage = arena;
+        Tap(1, "buttonSouth");
+        Tap(2, "buttonSouth");
+        Do("call TitleScene.StartGame", "wait 1");
+        Tap(1, "buttonSouth");
+        Tap(2, "buttonSouth");
+        Tap(1, "start");
+        Do("wait 3.5");
+    }
+
+    public static Player PlayerOf(int team) => Object.FindObjectsOfType<Player>().First(p => p.GetTeam().Id == team);
+
+    public static Puck LivePuck() => Object.FindObjectsOfType<Puck>().First(p => p.m_root.activeSelf);
+
+    public static Vector2 At(Component c) => c.transform.position;
+
+    /// <summary>Sends a live puck into the goal that the team defends, through the physics contacts.</summary>
+    public static void ScoreAgainst(int team)
+    {
+        var goal = Object.FindObjectsOfType<Goal>().First(g => g.m_owningTeams[0] == team);
+        var puck = LivePuck();
+        puck.GetComponent<Rigidbody2D>().position = (Vector2)goal.transform.position + new Vector2(team == 0 ? 2 : -2, 0);
+        puck.SetVelocity(new Vector2(team == 0 ? -15 : 15, 0));
+        Do("wait 0.3");
+    }
+
+    public static T Field<T>(object target, string name) =>
+        (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+
+    public static float Palette(Renderer renderer) => renderer.material.GetFloat("_PaletteNumber");
+
+    public static float PostProcess(string property) => AnimationManager.Get().m_postProcessMaterial.GetFloat(property);
+}

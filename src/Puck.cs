@@ -144,8 +144,8 @@ public class Puck : MonoBehaviour
     if (matchingLevel.ShouldTriggerParticles && m_blastEmitter != null) {
       m_blastEmitter.Play();
       if (m_ridingPlayer != null) {
-        m_ridingPlayer.ReleasePuck();
         m_ridingPlayer.Stun(.3f);
+        m_ridingPlayer.ReleasePuck();
       }
     }
 

@@ -120,3 +120,145 @@ public class JobTests
         Assert.False(camera.m_confinersBySize.First(d => d.Size == Stage.StageSize.LARGE).Mask.enabled);
     }
 }
+
+public class PlayJobTests
+{
+    /// <summary>Highest point of the player over the next seconds, sampled each frame.</summary>
+    private static float Apex(Player player, float seconds)
+    {
+        float top = float.MinValue;
+        for (int i = 0; i < seconds * 60; i++)
+        {
+            EngineLoop.Frame();
+            top = Mathf.Max(top, At(player).y);
+        }
+        return top;
+    }
+
+    [Fact]
+    public void Job06_Moving_WalkFaceJumpHigherWhenHeldDoubleJumpAndDropThrough()
+    {
+        PlayMatch();
+        var player = PlayerOf(0);
+        float x = At(player).x, floor = At(player).y;
+        Do("stick 1 1 0", "wait 0.5");
+        Assert.InRange(At(player).x - x, 2.5f, 3.5f);
+        Assert.True(player.m_lookIndicator.activeSelf);
+        Do("stick 1 -1 0", "wait 0.1");
+        Assert.Equal(180, player.transform.eulerAngles.y);
+        Do("stick 1 0 0", "wait 0.2");
+        Tap(1, "buttonSouth");
+        float tapped = Apex(player, 1) - floor;
+        Do("press 1 buttonSouth");
+        float held = Apex(player, 1) - floor;
+        Do("release 1 buttonSouth");
+        Assert.True(held > tapped + 0.5f, $"held {held} tapped {tapped}");
+        Tap(1, "buttonSouth");
+        Do("wait 0.2");
+        Tap(1, "buttonSouth");
+        Assert.True(Apex(player, 1) - floor > tapped + 0.5f);
+
+        player.m_rb.position = new Vector2(-1.6f, 0);
+        Do("wait 0.5");
+        Assert.Equal(-0.75f, At(player).y, 1);
+        Do("stick 1 0 -1", "wait 0.05");
+        Tap(1, "buttonSouth");
+        Assert.Equal(GameConstants.Layers.FallingPlayer, player.gameObject.layer);
+        Do("stick 1 0 0", "wait 0.5");
+        Assert.Equal(floor, At(player).y, 1);
+        Assert.Equal(GameConstants.Layers.Player, player.gameObject.layer);
+    }
+
+    [Fact]
+    public void Job07_Sliding_LookDirectionShieldOnePerAirtimeAndPlayerHit()
+    {
+        PlayMatch();
+        var player = PlayerOf(0);
+        var other = PlayerOf(1);
+        other.m_rb.position = At(player) + new Vector2(2.2f, 0);
+        Do("stick 1 1 0", "wait 0.05", "stick 1 0 0", "press 1 buttonWest", "wait 0.05");
+        Assert.True(player.IsSliding);
+        Assert.Equal(14, player.m_rb.velocity.x, 1);
+        Assert.Equal(GameConstants.Layers.FallingPlayer, player.gameObject.layer);
+        Assert.True(player.m_shield.activeSelf);
+        Assert.True(player.m_trailParticleSystem.emission.enabled);
+        Do("wait 0.15");
+        Assert.True(Field<bool>(other, "m_isStunned"));
+        Assert.True(other.m_rb.velocity.x > 0);
+        Assert.False(player.IsSliding);
+        Assert.True(player.m_shieldBouncer.activeSelf);
+        Do("release 1 buttonWest", "wait 1");
+
+        float floor = At(player).y;
+        Do("press 1 buttonSouth", "wait 0.15");
+        Tap(1, "buttonWest");
+        Assert.True(player.IsSliding);
+        Do("release 1 buttonSouth", "wait 0.25");
+        Tap(1, "buttonWest");
+        Assert.True(At(player).y > floor + 0.5f);
+        Assert.False(player.IsSliding);
+        Do("wait 1");
+        Tap(1, "buttonWest");
+        Assert.True(player.IsSliding);
+    }
+
+    [Fact]
+    public void Job07_Sliding_IntoARiddenPuckBlastsItAndStunsTheRider()
+    {
+        PlayMatch();
+        var rider = PlayerOf(1);
+        Do("stick 2 -1 0", "wait 1.2");
+        Assert.True(rider.IsRidingPuck);
+        var puck = LivePuck();
+        Do("stick 1 1 0", "wait 0.3", "stick 1 0 0");
+        var slider = PlayerOf(0);
+        slider.m_rb.position = At(puck) - new Vector2(2.5f, 0);
+        Do("press 1 buttonWest");
+        for (int i = 0; i < 30 && rider.IsRidingPuck; i++) { EngineLoop.Frame(); }
+        bool frozen = Time.timeScale == 0;
+        Assert.False(rider.IsRidingPuck);
+        Assert.True(frozen);
+        Assert.True(Field<bool>(rider, "m_isStunned"));
+        Assert.True(Object.FindObjectOfType<StageCamera>().m_camera.GetComponent<CinemachineBasicMultiChannelPerlin>().m_AmplitudeGain > 0);
+        Assert.True(Field<bool>(puck.GetComponent<SpriteEffects>(), "m_isFlashing"));
+        Do("release 1 buttonWest", "wait 1");
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void Job08_RidingAndShooting_RideScootThenShootWithRecoil()
+    {
+        PlayMatch();
+        var player = PlayerOf(0);
+        Do("stick 1 1 0", "wait 1");
+        var puck = LivePuck();
+        Assert.True(player.IsRidingPuck);
+        Assert.True(puck.ContainsPlayer());
+        Assert.Equal(GameConstants.Layers.RidingPlayer, player.gameObject.layer);
+        Assert.Equal(1.2f, player.m_lookIndicator.transform.localScale.x, 2);
+        float before = puck.GetComponent<Rigidbody2D>().velocity.x;
+        Do("wait 0.3");
+        Assert.True(puck.GetComponent<Rigidbody2D>().velocity.x > before);
+        Do("stick 1 0 0");
+        Tap(1, "buttonWest");
+        Assert.Equal(16, puck.GetComponent<Rigidbody2D>().velocity.x, 1);
+        Assert.Equal(-8, player.m_rb.velocity.x, 1);
+        Assert.False(player.IsRidingPuck);
+        Do("wait 0.05");
+        Assert.Equal(GameConstants.Layers.Player, player.gameObject.layer);
+    }
+
+    [Fact]
+    public void Job09_PlayerAgainstPlayer_PushAndShortStun()
+    {
+        PlayMatch();
+        var walker = PlayerOf(0);
+        var other = PlayerOf(1);
+        other.m_rb.position = At(walker) + new Vector2(1.5f, 0);
+        Do("wait 0.1", "stick 1 1 0", "wait 0.15");
+        Assert.True(Field<bool>(other, "m_isStunned"));
+        Assert.True(other.m_rb.velocity.x > 0);
+        Do("stick 1 0 0", "wait 0.2");
+        Assert.False(Field<bool>(other, "m_isStunned"));
+    }
+}

@@ -586,7 +586,7 @@ public static class GameAssets
         game.m_scoreBar.m_moveDuration = 0.5f;
 
         var uiRoot = Obj("Match UI", root);
-        var ui = uiRoot.AddComponent<MatchUi>();
+        var ui = game.m_matchUi = uiRoot.AddComponent<MatchUi>();
         var canvas = Obj("Canvas", uiRoot);
         ui.m_canvas = canvas.AddComponent<Canvas>();
         ui.m_popupContainer = Obj("Popup", canvas);

@@ -262,3 +262,90 @@ public class PlayJobTests
         Assert.False(Field<bool>(other, "m_isStunned"));
     }
 }
+
+public class MatchJobTests
+{
+    private static string Texts() => string.Join("|", Object.FindObjectsOfType<TextMeshProUGUI>().Select(t => t.text));
+
+    private static void NextPuck()
+    {
+        for (int i = 0; i < 300 && !Object.FindObjectsOfType<Puck>().Any(p => p.m_root.activeSelf); i++) { EngineLoop.Frame(); }
+    }
+
+    [Fact]
+    public void Job10_Scoring_RiddenShotScoresOnceAndTheStageFollows()
+    {
+        PlayMatch();
+        Do("stick 1 1 0", "wait 1", "stick 1 0 0");
+        var puck = LivePuck();
+        Tap(1, "buttonWest");
+        Do("wait 0.8");
+        Assert.Equal((1, 0), (MatchManager.Get().GetScoreForTeam(0), MatchManager.Get().GetScoreForTeam(1)));
+        Assert.False(puck.m_root.activeSelf);
+        Assert.True(puck.m_explodeEmitter.isPlaying);
+        Assert.Contains("Multipuck!", Texts());
+        Assert.Equal(2, StageManager.Get().GetMaxPuckCount());
+        Do("wait 3");
+        Assert.False(puck);
+        Assert.Equal(2, Object.FindObjectsOfType<Puck>().Length);
+        var bar = Object.FindObjectOfType<ScoreBar>();
+        Assert.Equal(-4 + 8 * (1 / 3f / 2 + 0.5f), bar.m_root.transform.localPosition.x, 2);
+        var tilemap = Object.FindObjectOfType<SplitColorizer>().GetComponent<UnityEngine.Tilemaps.TilemapRenderer>();
+        Assert.Equal(1f, tilemap.material.GetFloat("_ScoreDiff"));
+        Assert.Equal(1, Object.FindObjectOfType<ScoreExpandable>().m_expander.GetComponent<SpriteRenderer>().size.y, 2);
+        ScoreAgainst(1);
+        Assert.Contains("Stage point!", Texts());
+    }
+
+    [Fact]
+    public void Job11And12_StageWinThenMatchWin_OverlaysPostersArenasAndBackToTitle()
+    {
+        PlayMatch();
+        var first = StageManager.Get().GetCurrentStage().m_displayName;
+        for (int goal = 0; goal < 3; goal++) { NextPuck(); ScoreAgainst(1); }
+        Assert.Contains("Stage won!", Texts());
+        Assert.Equal(1, MatchManager.Get().GetStagesForTeam(0));
+        Do("wait 3.5");
+        var poster = Object.FindObjectOfType<GameScene>().m_scoreboardPosters[0];
+        Assert.True(Object.FindObjectOfType<GameScene>().m_scoreboardCamera.gameObject.activeSelf);
+        Assert.Equal((poster.m_sprites[0], poster.m_sprites[1]), (poster.m_currentPoster.sprite, poster.m_nextPoster.sprite));
+        Do("wait 4");
+        Assert.True(MatchManager.Get().IsMatchActive);
+        Assert.NotEqual(first, StageManager.Get().GetCurrentStage().m_displayName);
+        Assert.Equal(0, MatchManager.Get().GetScoreForTeam(0));
+
+        for (int goal = 0; goal < 2; goal++) { NextPuck(); ScoreAgainst(1); }
+        Assert.Contains("MATCH point!!", Texts());
+        NextPuck();
+        ScoreAgainst(1);
+        Assert.Contains("Match won!", Texts());
+        Do("wait 6.5");
+        Assert.Contains("Winner!|Blue Team", Texts());
+        Do("wait 5");
+        Assert.NotNull(Object.FindObjectOfType<TitleScene>());
+        Assert.Null(Object.FindObjectOfType<Player>());
+    }
+
+    [Fact]
+    public void Job13_Pause_StartFreezesAndHandsTheMenuToThatPad()
+    {
+        PlayMatch();
+        Tap(2, "start");
+        Assert.True(PauseMenu.Get().container.activeSelf);
+        Assert.Equal(0f, Time.timeScale);
+        var module = EventSystem.current.GetComponent<InputSystemUIInputModule>();
+        Assert.Same(PlayerInputManager.Get().GetActiveGamepads()[1].GetInput().actions, module.actionsAsset);
+        Assert.Same(PauseMenu.Get().m_resumeButton, EventSystem.current.currentSelectedGameObject);
+        Tap(1, "buttonSouth");
+        Do("wait 0.5");
+        Assert.Equal(-4.5f, At(PlayerOf(0)).y, 2);
+        Do("call PauseMenu.CyclePalette");
+        Assert.Equal(1f, PostProcess("_PaletteNumber"));
+        Do("call PauseMenu.Hide");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(PauseMenu.Get().container.activeSelf);
+        Tap(1, "start");
+        Do("call PauseMenu.ExitToTitle", "wait 1");
+        Assert.NotNull(Object.FindObjectOfType<TitleScene>());
+    }
+}

@@ -18,13 +18,13 @@ public static class Host
     public static void Tap(int pad, string control) => Do($"press {pad} {control}", $"release {pad} {control}");
 
     /// <summary>
-    /// Two pads join on the title, claim slots in the lobby and start; the match is live. An arena
-    /// given is the StageManager's debug stage, which it then always picks.
+    /// Two pads join on the title, claim slots in the lobby and start; the match is live. The large arena
+    /// asked for is the StageManager's debug stage, which it then always picks.
     /// </summary>
-    public static void PlayMatch(GameObject arena = null)
+    public static void PlayMatch(bool largeArena = false)
     {
         Start();
-        StageManager.Get().m_debugStage = arena;
+        StageManager.Get().m_debugStage = largeArena ? GameAssets.LargeArena : null;
         Tap(1, "buttonSouth");
         Tap(2, "buttonSouth");
         Do("call TitleScene.StartGame", "wait 1");

@@ -349,3 +349,154 @@ public class MatchJobTests
         Assert.NotNull(Object.FindObjectOfType<TitleScene>());
     }
 }
+
+public class WorldJobTests
+{
+    private static T Named<T>(string name) where T : Component => Object.FindObjectsOfType<T>().First(c => c.name == name);
+
+    [Fact]
+    public void Job14_Gadgets_ButtonsRadiosUvRotationBoosterHandleFollowerSwitchGate()
+    {
+        PlayMatch();
+        var left = Named<UV>("Button Left");
+        var right = Named<UV>("Button Right");
+        var spinner = Object.FindObjectOfType<Rotation>();
+        Tap(1, "buttonWest");
+        Do("wait 0.3");
+        Assert.Equal((1f, 0f), (left.Value, spinner.m_uv.Value));
+        Assert.Equal(90, spinner.m_rb.angularVelocity);
+        Tap(2, "buttonWest");
+        Do("wait 1");
+        Assert.Equal((0f, 1f, 1f), (left.Value, right.Value, spinner.m_uv.Value));
+        Assert.Equal(-90, spinner.m_rb.angularVelocity);
+        Assert.True(Named<Booster>("Booster").GetComponent<BoxCollider2D>().enabled);
+        Assert.Equal(-5, At(Object.FindObjectOfType<Handle>()).x, 2);
+        Assert.InRange(At(Object.FindObjectOfType<MoveWithTarget>()).x, -5.3f, -5f);
+
+        var gate = Object.FindObjectOfType<TeamToggleExpandable>();
+        Assert.Equal(1, gate.m_expander.GetComponent<SpriteRenderer>().size.y, 2);
+        Do("stick 1 1 0", "wait 0.8", "stick 1 0 0", "wait 0.6");
+        Assert.Equal(-1, Object.FindObjectOfType<Switch>().m_state);
+        Assert.Equal(3, gate.m_expander.GetComponent<SpriteRenderer>().size.y, 2);
+    }
+
+    [Fact]
+    public void Job14_Gadgets_ElevatorIntoCameraZoneGearLampShadowBouncer()
+    {
+        PlayMatch(largeArena: true);
+        var player = PlayerOf(0);
+        var camera = Object.FindObjectOfType<StageCamera>();
+        var zone = Object.FindObjectOfType<CameraZone>().m_confiner;
+        float top = float.MinValue, gear = Object.FindObjectOfType<Rotate>().transform.eulerAngles.z;
+        bool zoned = false;
+        for (int i = 0; i < 7 * 60; i++)
+        {
+            EngineLoop.Frame();
+            top = Mathf.Max(top, At(player).y);
+            zoned |= camera.m_camera.GetComponent<CinemachineConfiner2D>().m_BoundingShape2D == zone;
+        }
+        Assert.True(top > -3, "rode to " + top);
+        Assert.True(zoned);
+        Assert.True(Object.FindObjectOfType<Rotate>().transform.eulerAngles.z > gear + 100);
+        Assert.Equal(new Vector3(3, 4, 0), Object.FindObjectOfType<SnapToGrid>().transform.localPosition);
+        Assert.Equal(new Vector2(4, 0.5f), Object.FindObjectOfType<SpriteCopy>().GetComponent<SpriteRenderer>().size);
+
+        player.m_rb.position = new Vector2(1, -1.75f);
+        Do("wait 0.3", "stick 1 1 0", "wait 0.3");
+        Assert.True(Field<bool>(player, "m_isStunned"));
+    }
+
+    [Fact]
+    public void Job15_Effects_PortraitAnimationColorizersOutlinesAndGoalFlash()
+    {
+        Start();
+        Tap(1, "buttonSouth");
+        Tap(2, "buttonSouth");
+        Do("call TitleScene.StartGame", "wait 1");
+        Tap(1, "buttonSouth");
+        var portrait = Object.FindObjectOfType<LobbyScene>().m_slots[0].m_playerImage;
+        var image = portrait.GetComponent<UnityEngine.UI.Image>();
+        Assert.Equal((float)AnimationManager.Palette.TEAM_1, image.material.GetFloat("_PaletteNumber"));
+        var frame = image.sprite;
+        Do("wait 0.15");
+        Assert.NotSame(frame, image.sprite);
+        Assert.Contains(image.sprite, portrait.m_activateAnimation.m_spriteArray);
+        Do("wait 1");
+        Assert.Contains(image.sprite, portrait.m_idleAnimation.m_spriteArray);
+        Tap(2, "buttonSouth");
+        Tap(1, "start");
+        Do("wait 3.5");
+
+        var player = PlayerOf(0);
+        Assert.Equal(0f, Palette(player.GetComponent<SpriteRenderer>()));
+        Assert.Equal(1f, Palette(PlayerOf(1).GetComponent<SpriteRenderer>()));
+        var outlines = player.m_outlines;
+        var rest = outlines.m_cOutline.transform.localPosition;
+        player.Stun(0.1f);
+        Assert.Equal(3f, Palette(outlines.m_cOutline));
+        Assert.Equal(7f, Palette(outlines.m_whiteOutline));
+        Do("wait 1");
+        Assert.Equal(0f, Palette(outlines.m_cOutline));
+        Assert.Equal(rest, outlines.m_cOutline.transform.localPosition);
+
+        var goal = Object.FindObjectsOfType<Goal>().First(g => g.m_owningTeams[0] == 1).GetComponent<Colorizer>();
+        var puck = LivePuck();
+        puck.GetComponent<Rigidbody2D>().position = new Vector2(7, -4.5f);
+        puck.SetVelocity(new Vector2(15, 0));
+        for (int i = 0; i < 30 && puck.m_root.activeSelf; i++) { EngineLoop.Frame(); }
+        Assert.Equal(AnimationManager.Palette.GRAYSCALE, goal.m_paletteNumber);
+        Do("wait 0.2");
+        Assert.Equal(AnimationManager.Palette.TEAM_2, goal.m_paletteNumber);
+    }
+
+    [Fact]
+    public void Job16_InspectorButtons_ScenesDebugEffectsZoomColorizerBooster()
+    {
+        PlayMatch(largeArena: true);
+        Do("call AnimationManager.DebugPPSettings");
+        Assert.Equal(((float)AnimationManager.ColorCombo.GRP, 2f), (PostProcess("_PaletteNumber"), PostProcess("_FadeAmount")));
+        Do("call AnimationManager.DebugFade", "wait 1");
+        Assert.Equal(0f, PostProcess("_FadeAmount"));
+        Do("call AnimationManager.DebugShake");
+        Assert.Equal(10f, Object.FindObjectOfType<StageCamera>().m_camera.GetComponent<CinemachineBasicMultiChannelPerlin>().m_AmplitudeGain);
+        Do("call MainCamera.ZoomIn");
+        var pixels = MainCamera.Get().GetComponent<UnityEngine.U2D.PixelPerfectCamera>();
+        Assert.Equal((480, 270), (pixels.refResolutionX, pixels.refResolutionY));
+        Do("call MainCamera.ZoomOut");
+        Assert.Equal(960, pixels.refResolutionX);
+
+        var colorizer = Object.FindObjectOfType<Colorizer>();
+        colorizer.GetComponent<SpriteRenderer>().material.SetFloat("_PaletteNumber", 6);
+        Do("call Colorizer.ColorizeWithAssignedPalette");
+        Assert.Equal((float)colorizer.m_paletteNumber, Palette(colorizer.GetComponent<SpriteRenderer>()));
+
+        var player = PlayerOf(1);
+        player.m_rb.position = new Vector2(-3, -5.5f);
+        Do("call Booster.ToggleActive", "wait 0.2", "stick 2 -1 0", "wait 0.4", "stick 2 0 0");
+        Assert.True(At(player).y > -4, "launched to " + At(player).y);
+
+        Do("call SceneManager.GoToTitleScene", "wait 1");
+        Assert.NotNull(Object.FindObjectOfType<TitleScene>());
+        Do("call SceneManager.GoToGameScene", "wait 1");
+        Assert.NotNull(Object.FindObjectOfType<GameScene>());
+        Do("call SceneManager.GoToDefaultScene", "wait 1");
+        Assert.NotNull(Object.FindObjectOfType<TitleScene>());
+    }
+
+    [Fact]
+    public void Job17_SharedUi_LobbyUiMovesIntoTheSharedCanvasAndGoesWithItsScene()
+    {
+        Start();
+        Tap(1, "buttonSouth");
+        Do("call TitleScene.StartGame", "wait 1");
+        var lobby = Object.FindObjectOfType<LobbyScene>();
+        var container = lobby.m_startPrompt.transform.parent;
+        Assert.Same(SharedUi.Get().m_canvas.transform, container.parent);
+        Assert.Single(Object.FindObjectsOfType<Camera>());
+        Assert.Null(Object.FindObjectsOfType<Canvas>().FirstOrDefault(c => c.name == "Lobby Canvas"));
+        Tap(1, "buttonEast");
+        Do("wait 1");
+        Assert.False(container);
+        Assert.Null(Object.FindObjectOfType<PlayerSlotUi>());
+    }
+}

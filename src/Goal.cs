@@ -34,8 +34,9 @@ public class Goal : MonoBehaviour {
         return;
       }
 
-      puck.TriggerScored();
-      TriggerGoal();
+      if (puck.TriggerScored()) {
+        TriggerGoal();
+      }
     }
   }
   

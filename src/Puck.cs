@@ -103,15 +103,17 @@ public class Puck : MonoBehaviour
   }
 
   /// <summary>
-  /// m_armed makes scoring happen once, even if several goals or contacts report it.
+  /// m_armed makes scoring happen once, even if several goals or contacts report it; the result
+  /// tells whether this call scored.
   /// </summary>
-  public void TriggerScored() {
+  public bool TriggerScored() {
     if (!m_armed) {
-      return;
+      return false;
     }
     m_armed = false;
     OnPuckScored?.Invoke();
     StartCoroutine(ScoredCoroutine());
+    return true;
   }
 
   /// <summary>
@@ -158,8 +160,8 @@ public class Puck : MonoBehaviour
 
   public void AddRidingPlayer(Player player) {
     m_ridingPlayer = player;
-    m_vfx.FlashWhitePalette(m_rideFlashLength);
     m_vfx.TogglePalette(m_ridingPlayer.GetTeam().Meta.PaletteNumber);
+    m_vfx.FlashWhitePalette(m_rideFlashLength);
 
     // Riding averages the puck and player velocities, e.g. puck 4 and player 0 gives 2.
     m_rb.velocity = (m_rb.velocity + player.GetComponent<Rigidbody2D>().velocity) / 2;

@@ -236,6 +236,7 @@ public class PlayJobTests
         Assert.True(puck.ContainsPlayer());
         Assert.Equal(GameConstants.Layers.RidingPlayer, player.gameObject.layer);
         Assert.Equal(1.2f, player.m_lookIndicator.transform.localScale.x, 2);
+        Assert.Equal(AnimationManager.Palette.TEAM_1, puck.GetComponent<Colorizer>().m_paletteNumber);
         float before = puck.GetComponent<Rigidbody2D>().velocity.x;
         Do("wait 0.3");
         Assert.True(puck.GetComponent<Rigidbody2D>().velocity.x > before);

@@ -18,10 +18,11 @@ public static class Host
     public static void Tap(int pad, string control) => Do($"press {pad} {control}", $"release {pad} {control}");
 
     /// <summary>
-    /// Two pads join on the title, claim slots in the lobby and start; the match is live. The large arena
-    /// asked for is the StageManager's debug stage, which it then always picks.
+    /// Two pads join on the title, claim slots in the lobby and start; after the default wait the
+    /// match is live. The large arena, when asked for, is the StageManager's debug stage, which it
+    /// then always picks.
     /// </summary>
-    public static void PlayMatch(bool largeArena = false)
+    public static void PlayMatch(bool largeArena = false, float seconds = 3.5f)
     {
         Start();
         StageManager.Get().m_debugStage = largeArena ? GameAssets.LargeArena : null;
@@ -31,7 +32,7 @@ public static class Host
         Tap(1, "buttonSouth");
         Tap(2, "buttonSouth");
         Tap(1, "start");
-        Do("wait 3.5");
+        EngineLoop.Run(seconds);
     }
 
     public static Player PlayerOf(int team) => Object.FindObjectsOfType<Player>().First(p => p.GetTeam().Id == team);

@@ -97,14 +97,7 @@ public class JobTests
     [Fact]
     public void Job05_MatchStart_KickoffThenPlayersAtSpawnsAndCameraForArenaSize()
     {
-        Start();
-        Tap(1, "buttonSouth");
-        Tap(2, "buttonSouth");
-        Do("call TitleScene.StartGame", "wait 1");
-        Tap(1, "buttonSouth");
-        Tap(2, "buttonSouth");
-        Tap(1, "start");
-        Do("wait 1");
+        PlayMatch(seconds: 1);
         Assert.Contains("Ready", Texts());
         Assert.False(MatchManager.Get().IsMatchActive);
         Do("wait 2.5");

@@ -202,3 +202,33 @@ public class InputRuleTests
         Assert.Equal((1, 1, 1), (jumps, submits, otherSubmits));
     }
 }
+
+/// <summary>Lobby and scene-change branches.</summary>
+public class SceneRuleTests
+{
+    [Fact]
+    public void LobbyPadHoldsOneSlotOnly_StartFromANewPadJoinsIt()
+    {
+        Start();
+        Tap(1, "buttonSouth");
+        Tap(2, "buttonSouth");
+        Do("call TitleScene.StartGame", "wait 1");
+        var lobby = Object.FindObjectOfType<LobbyScene>();
+        Tap(1, "buttonSouth");
+        Tap(1, "buttonSouth");
+        Assert.Equal("", lobby.m_slots[1].m_title.text);
+        Tap(2, "start");
+        Assert.Equal("Player 2", lobby.m_slots[1].m_title.text);
+        Assert.NotNull(Object.FindObjectOfType<LobbyScene>());
+    }
+
+    [Fact]
+    public void UnknownSceneTypeLeavesTheCurrentSceneRunning()
+    {
+        Start();
+        var title = Object.FindObjectOfType<TitleScene>();
+        SceneManager.Get().StartScene(SceneManager.SceneType.INVALID);
+        Do("wait 0.5");
+        Assert.True(title);
+    }
+}

@@ -178,8 +178,6 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
 
         public Transform parent { get => m_parent; set => SetParent(value, true); }
-        public int childCount => m_children.Count;
-        public Transform GetChild(int index) => m_children[index];
 
         /// <summary>Parent rotation and scale are ignored: world position is parent position plus local.</summary>
         public Vector3 position

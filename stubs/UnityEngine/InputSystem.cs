@@ -178,7 +178,6 @@ namespace UnityEngine.InputSystem
             public InputAction action { get; }
             public InputControl control { get; }
             internal CallbackContext(InputAction action, InputControl control) { this.action = action; this.control = control; }
-            public T ReadValue<T>() where T : struct => action.ReadValue<T>();
         }
     }
 
@@ -187,8 +186,6 @@ namespace UnityEngine.InputSystem
         private readonly List<InputAction> m_actions = new List<InputAction>();
 
         public string name { get; }
-        public IReadOnlyList<InputAction> actions => m_actions;
-
         public InputActionMap(string name) { this.name = name; }
 
         public InputAction AddAction(string name, InputActionType type = default, string binding = null)
@@ -215,8 +212,6 @@ namespace UnityEngine.InputSystem
     public class InputActionAsset : ScriptableObject
     {
         private readonly List<InputActionMap> m_maps = new List<InputActionMap>();
-
-        public IReadOnlyList<InputActionMap> actionMaps => m_maps;
 
         public InputActionMap AddActionMap(string mapName)
         {
@@ -296,7 +291,6 @@ namespace UnityEngine.InputSystem.Controls
     public class ButtonControl : InputControl
     {
         internal override bool IsButton => true;
-        public bool isPressed => m_value.magnitude >= 0.5f;
     }
 
     public class StickControl : InputControl { }

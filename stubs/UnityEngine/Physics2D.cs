@@ -74,7 +74,6 @@ namespace UnityEngine
     /// <summary>A shape holder only (camera confiners): it takes part in no contact.</summary>
     public class PolygonCollider2D : Collider2D
     {
-        public Vector2[] points = new Vector2[0];
         internal override Vector2 Extent => Vector2.zero;
     }
 
@@ -83,13 +82,12 @@ namespace UnityEngine
         /// <summary>The other body's object, else the other collider's.</summary>
         public GameObject gameObject { get; }
         public Collider2D collider { get; }
-        public Rigidbody2D rigidbody { get; }
 
         internal Collision2D(Collider2D other)
         {
             collider = other;
-            rigidbody = other.attachedRigidbody;
-            gameObject = rigidbody != null ? rigidbody.gameObject : other.gameObject;
+            var body = other.attachedRigidbody;
+            gameObject = body != null ? body.gameObject : other.gameObject;
         }
     }
 
@@ -116,8 +114,6 @@ namespace UnityEngine
             s_ignored[layer1, layer2] = ignore;
             s_ignored[layer2, layer1] = ignore;
         }
-
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => s_ignored[layer1, layer2];
 
         /// <summary>The first collider on the mask whose bounds meet the box swept along direction.</summary>
         public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance, int layerMask)

@@ -75,10 +75,7 @@ namespace UnityEngine
         public Vector2 size = new Vector2(1, 1);
     }
 
-    public class SpriteMask : Renderer
-    {
-        public Sprite sprite;
-    }
+    public class SpriteMask : Renderer { }
 
     public class Camera : Behaviour { }
 

@@ -17,6 +17,15 @@ public static class Host
 
     public static void Tap(int pad, string control) => Do($"press {pad} {control}", $"release {pad} {control}");
 
+    /// <summary>Pads 1 to N join on the title, then Start leads to the lobby.</summary>
+    public static LobbyScene ToLobby(int pads)
+    {
+        Start();
+        for (int pad = 1; pad <= pads; pad++) { Tap(pad, "buttonSouth"); }
+        Do("call TitleScene.StartGame", "wait 1");
+        return Object.FindObjectOfType<LobbyScene>();
+    }
+
     /// <summary>
     /// Two pads join on the title, claim slots in the lobby and start; after the default wait the
     /// match is live. The large arena, when asked for, is the StageManager's debug stage, which it
@@ -24,11 +33,8 @@ public static class Host
     /// </summary>
     public static void PlayMatch(bool largeArena = false, float seconds = 3.5f)
     {
-        Start();
+        ToLobby(2);
         StageManager.Get().m_debugStage = largeArena ? GameAssets.LargeArena : null;
-        Tap(1, "buttonSouth");
-        Tap(2, "buttonSouth");
-        Do("call TitleScene.StartGame", "wait 1");
         Tap(1, "buttonSouth");
         Tap(2, "buttonSouth");
         Tap(1, "start");

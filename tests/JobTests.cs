@@ -58,11 +58,7 @@ public class JobTests
     [Fact]
     public void Job04_Lobby_SlotsClaimedAndLeft_EmptyCancelGoesBackToTitle()
     {
-        Start();
-        Tap(1, "buttonSouth");
-        Tap(2, "buttonSouth");
-        Do("call TitleScene.StartGame", "wait 1");
-        var lobby = Object.FindObjectOfType<LobbyScene>();
+        var lobby = ToLobby(2);
         Tap(1, "buttonSouth");
         Assert.Equal("Press to join", lobby.m_startPrompt.text);
         Tap(2, "buttonSouth");
@@ -82,9 +78,7 @@ public class JobTests
     [Fact]
     public void Job04_Lobby_StartAlonePutsThePadInTeamOneToo()
     {
-        Start();
-        Tap(1, "buttonSouth");
-        Do("call TitleScene.StartGame", "wait 1");
+        ToLobby(1);
         Tap(1, "buttonSouth");
         Tap(1, "start");
         Do("wait 3.5");
@@ -403,12 +397,9 @@ public class WorldJobTests
     [Fact]
     public void Job15_Effects_PortraitAnimationColorizersOutlinesAndGoalFlash()
     {
-        Start();
+        var lobby = ToLobby(2);
         Tap(1, "buttonSouth");
-        Tap(2, "buttonSouth");
-        Do("call TitleScene.StartGame", "wait 1");
-        Tap(1, "buttonSouth");
-        var portrait = Object.FindObjectOfType<LobbyScene>().m_slots[0].m_playerImage;
+        var portrait = lobby.m_slots[0].m_playerImage;
         var image = portrait.GetComponent<UnityEngine.UI.Image>();
         Assert.Equal((float)AnimationManager.Palette.TEAM_1, image.material.GetFloat("_PaletteNumber"));
         var frame = image.sprite;
@@ -480,10 +471,7 @@ public class WorldJobTests
     [Fact]
     public void Job17_SharedUi_LobbyUiMovesIntoTheSharedCanvasAndGoesWithItsScene()
     {
-        Start();
-        Tap(1, "buttonSouth");
-        Do("call TitleScene.StartGame", "wait 1");
-        var lobby = Object.FindObjectOfType<LobbyScene>();
+        var lobby = ToLobby(1);
         var container = lobby.m_startPrompt.transform.parent;
         Assert.Same(SharedUi.Get().m_canvas.transform, container.parent);
         Assert.Single(Object.FindObjectsOfType<Camera>());

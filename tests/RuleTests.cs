@@ -209,11 +209,7 @@ public class SceneRuleTests
     [Fact]
     public void LobbyPadHoldsOneSlotOnly_StartFromANewPadJoinsIt()
     {
-        Start();
-        Tap(1, "buttonSouth");
-        Tap(2, "buttonSouth");
-        Do("call TitleScene.StartGame", "wait 1");
-        var lobby = Object.FindObjectOfType<LobbyScene>();
+        var lobby = ToLobby(2);
         Tap(1, "buttonSouth");
         Tap(1, "buttonSouth");
         Assert.Equal("", lobby.m_slots[1].m_title.text);

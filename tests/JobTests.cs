@@ -45,7 +45,7 @@ public class JobTests
         var module = EventSystem.current.GetComponent<InputSystemUIInputModule>();
         Tap(2, "buttonEast");
         Assert.Same(PlayerInputManager.Get().GetActiveGamepads()[1].GetInput().actions, module.actionsAsset);
-        Tap(1, "buttonEast");
+        Tap(1, "buttonWest");
         Assert.Same(PlayerInputManager.Get().GetActiveGamepads()[0].GetInput().actions, module.actionsAsset);
         Do("call TitleScene.TogglePalette");
         Assert.Equal(1f, PostProcess("_PaletteNumber"));

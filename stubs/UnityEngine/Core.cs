@@ -157,6 +157,7 @@ namespace UnityEngine
     {
         internal GameObject m_gameObject;
         internal bool m_awoken;
+        internal bool m_waking;
 
         public GameObject gameObject => m_gameObject;
         public Transform transform => m_gameObject.transform;
@@ -482,14 +483,15 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Awake once, then OnEnable unless it already ran without an OnDisable since.</summary>
+        /// <summary>Awake once, then OnEnable (never while its Awake runs) unless it already ran without an OnDisable since.</summary>
         internal static void Wake(Component c)
         {
-            if (c.m_destroyed) { return; }
+            if (c.m_destroyed || c.m_waking) { return; }
             if (!c.m_awoken)
             {
-                c.m_awoken = true;
+                c.m_awoken = c.m_waking = true;
                 Send(c, "Awake");
+                c.m_waking = false;
             }
             if (c is Behaviour b && b.m_enabled && !b.m_live && c.gameObject.activeInHierarchy)
             {

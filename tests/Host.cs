@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Reflection;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -40,6 +41,9 @@ public static class Host
         Tap(1, "start");
         EngineLoop.Run(seconds);
     }
+
+    /// <summary>Every text on screen, joined by "|".</summary>
+    public static string Texts() => string.Join("|", Object.FindObjectsOfType<TextMeshProUGUI>().Select(t => t.text));
 
     public static Player PlayerOf(int team) => Object.FindObjectsOfType<Player>().First(p => p.GetTeam().Id == team);
 

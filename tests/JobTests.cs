@@ -1,6 +1,5 @@
 using System.Linq;
 using Cinemachine;
-using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem.UI;
@@ -10,8 +9,6 @@ using static Host;
 /// <summary>One test a job of DESIGN.md's list, played through the host's commands.</summary>
 public class JobTests
 {
-    private static string Texts() => string.Join("|", Object.FindObjectsOfType<TextMeshProUGUI>().Select(t => t.text));
-
     [Fact]
     public void Job01_StartUp_RegistersManagersThenLoadsTitleAndFadesIn()
     {
@@ -253,8 +250,6 @@ public class PlayJobTests
 
 public class MatchJobTests
 {
-    private static string Texts() => string.Join("|", Object.FindObjectsOfType<TextMeshProUGUI>().Select(t => t.text));
-
     private static void NextPuck()
     {
         for (int i = 0; i < 300 && !Object.FindObjectsOfType<Puck>().Any(p => p.m_root.activeSelf); i++) { EngineLoop.Frame(); }

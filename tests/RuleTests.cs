@@ -179,7 +179,6 @@ public class PhysicsRuleTests
 /// <summary>Gamepads, action maps and pairing, through presses on devices.</summary>
 public class InputRuleTests
 {
-
     [Fact]
     public void UiMapDecidesWhetherSouthFiresJumpOrSubmit_AndEachPadHearsOnlyItself()
     {

@@ -227,11 +227,7 @@ namespace UnityEngine
                 if (m_enabled == value) { return; }
                 m_enabled = value;
                 if (value && m_awoken) { EngineLoop.Wake(this); }
-                else if (!value && m_live)
-                {
-                    m_live = false;
-                    EngineLoop.Send(this, "OnDisable");
-                }
+                else if (!value) { EngineLoop.Sleep(this); }
             }
         }
     }
@@ -500,6 +496,16 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>OnDisable, if OnEnable ran since the last one.</summary>
+        internal static void Sleep(Component c)
+        {
+            if (c is Behaviour b && b.m_live)
+            {
+                b.m_live = false;
+                Send(c, "OnDisable");
+            }
+        }
+
         /// <summary>Wakes what is newly active (a moved object may not have woken yet), or disables.</summary>
         internal static void ActivationChanged(GameObject go, bool wasActive)
         {
@@ -520,11 +526,7 @@ namespace UnityEngine
             if (!go.m_activeSelf) { return; }
             foreach (var c in go.m_components.ToArray())
             {
-                if (c is Behaviour b && b.m_live)
-                {
-                    b.m_live = false;
-                    Send(c, "OnDisable");
-                }
+                Sleep(c);
                 if (c is MonoBehaviour mb) { mb.StopAllCoroutines(); }
             }
             foreach (var child in go.transform.m_children.ToArray()) { Deactivate(child.gameObject); }
@@ -535,11 +537,7 @@ namespace UnityEngine
             if (Object.IsNull(obj)) { return; }
             if (obj is Component c && !(c is Transform))
             {
-                if (c is Behaviour b && b.m_live)
-                {
-                    b.m_live = false;
-                    Send(c, "OnDisable");
-                }
+                Sleep(c);
                 if (c.m_awoken) { Send(c, "OnDestroy"); }
                 Forget(c);
                 c.gameObject.m_components.Remove(c);

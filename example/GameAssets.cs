@@ -475,8 +475,9 @@ public static class GameAssets
         var lamp = Obj("Lamp", root, 3.03f, 4.01f);
         Sprite(lamp);
         lamp.AddComponent<SnapToGrid>();
+        platform.AddComponent<Colorizer>().m_paletteNumber = AnimationManager.Palette.ARENA;
         var shadow = Obj("Platform Shadow", root, 0, -2.75f);
-        Sprite(shadow);
+        Sprite(shadow).sharedMaterial = Resources.Load<Material>("ColorizeMaterial");
         shadow.AddComponent<SpriteCopy>().m_spriteToCopy = platform.GetComponent<SpriteRenderer>();
         Solid("Bouncer", root, 2.5f, -1.75f, 1, 1, GameConstants.Layers.Bouncer);
 

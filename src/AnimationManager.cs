@@ -193,16 +193,16 @@ public class AnimationManager : Singleton<AnimationManager>
     {
         var fade = Mathf.Clamp(fadeAmount, 0, MaxFade);
 
+        if (m_fadeCoroutine != null)
+        {
+            StopCoroutine(m_fadeCoroutine);
+        }
+
         // Zero or negative duration sets the fade at once.
         if (duration <= 0)
         {
             SetPostProcessFade(fade);
             return;
-        }
-
-        if (m_fadeCoroutine != null)
-        {
-            StopCoroutine(m_fadeCoroutine);
         }
 
         m_fadeEasing = GetEasing(m_fadeEasingId);

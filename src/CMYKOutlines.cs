@@ -13,6 +13,7 @@ public class CMYKOutlines : MonoBehaviour
     public float m_fanNoise, m_centeringSpeed;
     List<SpriteRenderer> m_outlines;
     List<Vector3> m_startingPositions;
+    bool m_isFlashing;
 
     /// <summary>
     /// Palette indices passed to the "_PaletteNumber" material property.
@@ -54,11 +55,14 @@ public class CMYKOutlines : MonoBehaviour
             float xDistance = Mathf.Abs(outline.transform.localPosition.x - startingPosition.x);
             float yDistance = Mathf.Abs(outline.transform.localPosition.y - startingPosition.y);
             // Within 0.0625 on both axes the outline snaps home and returns to the team colour,
-            // ending any fan-out split.
+            // ending any fan-out split; a running flash keeps its split until it ends.
             if (xDistance < 0.0625 && yDistance < 0.0625)
             {
                 outline.transform.localPosition = startingPosition;
-                outline.material.SetFloat("_PaletteNumber", (float)m_teamPalette);
+                if (!m_isFlashing)
+                {
+                    outline.material.SetFloat("_PaletteNumber", (float)m_teamPalette);
+                }
                 continue;
             }
             Vector3 differenceToStartingPosition = startingPosition - outline.transform.localPosition;
@@ -95,8 +99,10 @@ public class CMYKOutlines : MonoBehaviour
     /// </summary>
     IEnumerator FlashCMYKCoroutine(float duration)
     {
+        m_isFlashing = true;
         Colorize();
         yield return new WaitForSecondsRealtime(duration);
+        m_isFlashing = false;
         Colorize(m_teamPalette);
     }
 

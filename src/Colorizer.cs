@@ -57,16 +57,16 @@ public class Colorizer : MonoBehaviour
         if (m_shouldTryToLoadMaterial && ColorizeMaterial != null)
         {
             // The check is by material name, so a SpriteRenderer already using the material is not
-            // reassigned. Reading .material gives the renderer its own instance, named differently
-            // from the shared asset.
-            if (m_spriteRenderer != null && m_spriteRenderer.material.name != ColorizeMaterial.name)
+            // reassigned. Reading .material gives the renderer its own instance, whose name starts
+            // with the shared asset's.
+            if (m_spriteRenderer != null && !m_spriteRenderer.material.name.StartsWith(ColorizeMaterial.name))
             {
                 m_spriteRenderer.material = ColorizeMaterial;
             }
-            else if (m_spriteImage != null)
+            else if (m_spriteImage != null && (m_spriteImage.material == ColorizeMaterial || m_spriteImage.material.name != ColorizeMaterial.name))
             {
-                // An Image gets its own copy, so setting its palette doesn't recolour every Image
-                // that shares the material.
+                // An Image gets its own copy once, so setting its palette doesn't recolour every
+                // Image that shares the material.
                 m_spriteImage.material = new Material(ColorizeMaterial);
             }
             else if (m_tilemapRenderer != null)

@@ -188,6 +188,8 @@ public class MatchManager : Singleton<MatchManager>
     {
         var team = GetOrCreateTeam(teamId);
 
+        if (team.Id < 0) { return false; }
+
         if (team.PlayerIds.Contains(playerGamepad.Id)) { return false; }
 
         if (team.PlayerIds.Count >= m_maxPlayersPerTeam)
@@ -199,9 +201,11 @@ public class MatchManager : Singleton<MatchManager>
         if (!bypassGamepadAssignment)
         {
             playerGamepad.Team = team;
-            // TeammateIndex is the slot before adding, so teammates get 0, 1 and so on in join
-            // order.
-            playerGamepad.TeammateIndex = team.PlayerIds.Count;
+            // TeammateIndex is the lowest slot that no teammate holds, so teammates get 0, 1 and
+            // so on in join order, and a player joining after one has left takes the freed slot.
+            var teammateIndex = 0;
+            while (team.PlayerIds.Exists(id => PlayerInputManager.Get().GetGamepadById(id).TeammateIndex == teammateIndex)) { teammateIndex++; }
+            playerGamepad.TeammateIndex = teammateIndex;
         }
 
         team.PlayerIds.Add(playerGamepad.Id);

@@ -81,6 +81,7 @@ public class Player : MonoBehaviour
     private MovingPlatform m_currentPlatform;
 
     private float m_jumpTime;
+    private Coroutine m_jumpCoroutine;
     private bool m_isJumping;
     private bool m_canDoubleJump;
     private bool m_isGrounded;
@@ -206,11 +207,12 @@ public class Player : MonoBehaviour
     private void EnablePlayerControls()
     {
         // Both methods do nothing until AssignGamepad has been called. EnablePlayerControls runs
-        // on every active-match event, so repeated calls would add handlers more than once.
+        // on every active-match event, so it detaches the handlers first and never adds them twice.
         if (m_gamepad == null) {
             return;
         }
 
+        DisablePlayerControls();
         m_gamepad.Jump.performed += Jump;
         m_gamepad.Action.started += StartAction;
         m_gamepad.Action.performed += OnAction;
@@ -485,8 +487,10 @@ public class Player : MonoBehaviour
             // that already has a rider.
             if (!m_isRidingPuck) {
                 var puck = other.gameObject.GetComponentInParent<Puck>();
-                ScaleLookIndicator(puck.GetScaleWhenRidden());
                 RidePuck(puck);
+                if (m_isRidingPuck) {
+                    ScaleLookIndicator(puck.GetScaleWhenRidden());
+                }
             }
         }
         else if (other.gameObject.layer == GameConstants.Layers.PlayerTrigger) {
@@ -566,7 +570,11 @@ public class Player : MonoBehaviour
                 StartCoroutine(FallCoroutine(0.2f));
             }
             else {
-                StartCoroutine(JumpCoroutine());
+                // A double jump ends the jump still running, so its end can't cut the new one short.
+                if (m_jumpCoroutine != null) {
+                    StopCoroutine(m_jumpCoroutine);
+                }
+                m_jumpCoroutine = StartCoroutine(JumpCoroutine());
             }
         }
     }

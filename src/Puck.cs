@@ -58,11 +58,13 @@ public class Puck : MonoBehaviour
 
   private bool m_containsPlayer { get { return m_ridingPlayer != null; } }
   /// <summary>
-  /// Rideable only while each velocity axis is under the riding cap and nobody is on the puck.
+  /// Rideable only while each velocity axis is under the riding cap, nobody is on the puck and the
+  /// ride cooldown since the last release or blast has passed.
   /// </summary>
   private bool m_isRideable { get { return Mathf.Abs(m_rb.velocity.x) < m_maxRidingSpeed
         && Mathf.Abs(m_rb.velocity.y) < m_maxRidingSpeed
-        && !m_containsPlayer;} }
+        && !m_containsPlayer
+        && Time.time - m_releaseTime >= m_rideableCooldown;} }
 
   void Awake() {
     m_rb = gameObject.GetComponent<Rigidbody2D>();

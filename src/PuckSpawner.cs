@@ -47,6 +47,7 @@ public class PuckSpawner : MonoBehaviour
         if (m_spawnCoroutine != null)
         {
             StopCoroutine(m_spawnCoroutine);
+            m_spawnCoroutine = null;
         }
     }
 

@@ -16,8 +16,8 @@ public class SpriteCopy : MonoBehaviour
         }
 
         // Copies the palette once at Awake, and only when this renderer uses the colorize
-        // material; later palette changes on the source aren't followed.
-        if (m_spriteToCopy != null && m_renderer.material.name == "ColorizeMaterial")
+        // material or its own instance of it; later palette changes on the source aren't followed.
+        if (m_spriteToCopy != null && m_renderer.material.name.StartsWith("ColorizeMaterial"))
         {
             float paletteNumber = m_spriteToCopy.material.GetFloat("_PaletteNumber");
             m_renderer.material.SetFloat("_PaletteNumber", paletteNumber);

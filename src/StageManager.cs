@@ -62,14 +62,14 @@ public class StageManager : Singleton<StageManager> {
         }
 
         // When the pool is empty it is refilled, the current arena is excluded for this pick, then
-        // restored so it can be drawn later. With a single arena the list is empty here and
-        // Range(0, 0) indexing throws.
+        // restored so it can be drawn later. With a single arena the list is empty here, and that
+        // arena is picked again.
         if (m_availableStages.Count == 0) {
             ResetStages();
 
             // Avoid selecting the same stage twice in a row
             m_availableStages.Remove(m_currentStagePrefab);
-            GameObject randomStage = m_availableStages[Random.Range(0, m_availableStages.Count)];
+            GameObject randomStage = m_availableStages.Count > 0 ? m_availableStages[Random.Range(0, m_availableStages.Count)] : m_currentStagePrefab;
             m_availableStages.Add(m_currentStagePrefab);
 
             return randomStage;

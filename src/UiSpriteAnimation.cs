@@ -70,8 +70,11 @@ public class UiSpriteAnimation : MonoBehaviour
 
     public void StopAnimation()
     {
-        // The loop only ends after its current wait, so a Play within that window is skipped while
-        // the flag is still true.
+        // The loop is stopped at once, so a Play right after starts the only running loop.
         m_isAnimating = false;
+        if (m_animationCoroutine != null)
+        {
+            StopCoroutine(m_animationCoroutine);
+        }
     }
 }

@@ -83,6 +83,7 @@ public class JobTests
         Assert.Equal(0, gamepad.Team.Id);
         Assert.Contains(gamepad.Id, MatchManager.Get().GetTeam(1).PlayerIds);
         Assert.Equal(new[] { 0, 1 }, Object.FindObjectsOfType<Player>().Select(p => p.GetTeam().Id).OrderBy(t => t));
+        Assert.False(MatchManager.Get().AddPlayerToTeam(2, gamepad));
     }
 
     [Fact]
@@ -278,6 +279,11 @@ public class MatchJobTests
         Assert.Equal(1, Object.FindObjectOfType<ScoreExpandable>().m_expander.GetComponent<SpriteRenderer>().size.y, 2);
         ScoreAgainst(1);
         Assert.Contains("Stage point!", Texts());
+        var spawner = Object.FindObjectOfType<PuckSpawner>();
+        Assert.False(spawner.IsAvailable);
+        spawner.enabled = false;
+        spawner.enabled = true;
+        Assert.True(spawner.IsAvailable);
     }
 
     [Fact]
@@ -383,6 +389,7 @@ public class WorldJobTests
         Assert.True(Object.FindObjectOfType<Rotate>().transform.eulerAngles.z > gear + 100);
         Assert.Equal(new Vector3(3, 4, 0), Object.FindObjectOfType<SnapToGrid>().transform.localPosition);
         Assert.Equal(new Vector2(4, 0.5f), Object.FindObjectOfType<SpriteCopy>().GetComponent<SpriteRenderer>().size);
+        Assert.Equal((float)AnimationManager.Palette.ARENA, Palette(Object.FindObjectOfType<SpriteCopy>().GetComponent<SpriteRenderer>()));
 
         player.m_rb.position = new Vector2(1, -1.75f);
         Do("wait 0.3", "stick 1 1 0", "wait 0.3");
@@ -418,6 +425,11 @@ public class WorldJobTests
         Do("wait 1");
         Assert.Equal(0f, Palette(outlines.m_cOutline));
         Assert.Equal(rest, outlines.m_cOutline.transform.localPosition);
+        outlines.FlashCMYK(0.5f);
+        Do("wait 0.1");
+        Assert.Equal(3f, Palette(outlines.m_cOutline));
+        Do("wait 0.5");
+        Assert.Equal(0f, Palette(outlines.m_cOutline));
 
         var goal = Object.FindObjectsOfType<Goal>().First(g => g.m_owningTeams[0] == 1).GetComponent<Colorizer>();
         var puck = LivePuck();
@@ -435,6 +447,10 @@ public class WorldJobTests
         PlayMatch(largeArena: true);
         Do("call AnimationManager.DebugPPSettings");
         Assert.Equal(((float)AnimationManager.ColorCombo.GRP, 2f), (PostProcess("_PaletteNumber"), PostProcess("_FadeAmount")));
+        Do("call AnimationManager.DebugFade", "wait 1");
+        Assert.Equal(0f, PostProcess("_FadeAmount"));
+        Do("call AnimationManager.DebugFade", "wait 0.1");
+        AnimationManager.Get().m_debugFadeDuration = 0;
         Do("call AnimationManager.DebugFade", "wait 1");
         Assert.Equal(0f, PostProcess("_FadeAmount"));
         Do("call AnimationManager.DebugShake");

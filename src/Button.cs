@@ -30,7 +30,7 @@ public class Button : MonoBehaviour
         {
             foreach (var uv in m_radioButtons)
             {
-                uv.OnOnUVChanged += OnOtherRadioButtonChanged;
+                uv.OnUVChanged += OnOtherRadioButtonChanged;
             }
         }
     }
@@ -45,7 +45,7 @@ public class Button : MonoBehaviour
                 // before unsubscribing.
                 if (uv != null)
                 {
-                    uv.OnOnUVChanged -= OnOtherRadioButtonChanged;
+                    uv.OnUVChanged -= OnOtherRadioButtonChanged;
                 }
             }
         }

@@ -17,7 +17,7 @@ public class Expandable : MonoBehaviour {
 
     protected SpriteRenderer m_spriteRenderer;
     protected BoxCollider2D m_collider;
-    protected Vector3 m_debugSize;
+    protected Vector3 m_initialSize;
 
     protected AnimationCurve m_easing;
     protected Coroutine m_sizeChangeCoroutine;
@@ -25,7 +25,7 @@ public class Expandable : MonoBehaviour {
 
     protected virtual void Awake() {
       m_spriteRenderer = m_expander.GetComponent<SpriteRenderer>();
-      m_debugSize = m_spriteRenderer.size;
+      m_initialSize = m_spriteRenderer.size;
 
       m_collider = m_expander.GetComponent<BoxCollider2D>();
 
@@ -76,7 +76,7 @@ public class Expandable : MonoBehaviour {
     /// Width stays at the size read in Awake; only height changes, and the collider matches it.
     /// </summary>
     protected void SetSize(float newSize) {
-      Vector2 newVec = new Vector2(m_debugSize.x, newSize);
+      Vector2 newVec = new Vector2(m_initialSize.x, newSize);
       m_spriteRenderer.size = newVec;
 
       if (m_collider != null) {

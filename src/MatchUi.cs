@@ -190,7 +190,7 @@ public class MatchUi : MonoBehaviour
     /// <summary>
     /// Stops any current popup, notice or overlay first, so only one is ever shown.
     /// </summary>
-    public void ShowStandardopup(string title, Team? team, float duration)
+    public void ShowStandardPopup(string title, Team? team, float duration)
     {
         if (m_popupCoroutine != null)
         {

@@ -10,17 +10,17 @@ public class RadioButtonsToUv : MonoBehaviour {
       return;
     }
 
-    m_radioUv1.OnOnUVChanged += OnRadioChanged;
-    m_radioUv2.OnOnUVChanged += OnRadioChanged;
+    m_radioUv1.OnUVChanged += OnRadioChanged;
+    m_radioUv2.OnUVChanged += OnRadioChanged;
   }
 
   private void OnDestroy() {
     if (m_radioUv1 != null) {
-      m_radioUv1.OnOnUVChanged -= OnRadioChanged;
+      m_radioUv1.OnUVChanged -= OnRadioChanged;
     }
 
     if (m_radioUv2 != null) {
-      m_radioUv2.OnOnUVChanged -= OnRadioChanged;
+      m_radioUv2.OnUVChanged -= OnRadioChanged;
     }
   }
 

@@ -32,7 +32,7 @@ public class ScoreExpandable : Expandable
     {
         // Differences outside the range the size steps can reach are ignored, so the last size
         // reached stays in place.
-        if (Mathf.Abs(scoreDiff) < MinDiffToProccess() || Mathf.Abs(scoreDiff) > MaxDiffToProcess()) { return; }
+        if (Mathf.Abs(scoreDiff) < MinDiffToProcess() || Mathf.Abs(scoreDiff) > MaxDiffToProcess()) { return; }
 
         // A positive difference for the owner shrinks the piece; the sign is flipped so a leading
         // team gets the smaller size.
@@ -46,7 +46,7 @@ public class ScoreExpandable : Expandable
 
     }
 
-    protected int MinDiffToProccess()
+    protected int MinDiffToProcess()
     {
         return (int)Mathf.Round((m_baseSize - m_minSize) / m_sizeIncrement) * -1;
 

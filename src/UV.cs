@@ -12,11 +12,11 @@ public class UV : MonoBehaviour
         }
     }
 
-    public event System.Action<float> OnOnUVChanged;
+    public event System.Action<float> OnUVChanged;
 
     public void SetValue(float newValue) {
         this.Value = Mathf.Clamp(newValue, 0f, 1f);
-        OnOnUVChanged?.Invoke(Value);
+        OnUVChanged?.Invoke(Value);
     }
 
     public float CalculateFloat(float min, float max) {

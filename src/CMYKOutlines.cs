@@ -40,7 +40,7 @@ public class CMYKOutlines : MonoBehaviour
         {
             // Captured in Awake, so outlines must already sit at their rest positions before play
             // starts.
-            m_startingPositions.Add(Vector3.zero + outline.transform.localPosition);
+            m_startingPositions.Add(outline.transform.localPosition);
         }
 
         Colorize(m_teamPalette);

@@ -20,7 +20,7 @@ public class Handle : MonoBehaviour
         {
             // The start position is recorded once, so moving the handle elsewhere afterwards still
             // clamps it to the old spot.
-            m_initialPosition = (Vector3)m_rb.position;
+            m_initialPosition = m_rb.position;
         }
     }
 

@@ -138,7 +138,7 @@ public class LobbyScene : Scene
             MatchManager matchManager = Singleton<MatchManager>.Get();
             var gamepad = Singleton<PlayerInputManager>.Get().GetGamepadByDeviceId(deviceId);
             // Assign to Team 1 if no other players have joined
-            Singleton<MatchManager>.Get().AddPlayerToTeam(1, gamepad, bypassGamepadAssignment: true);
+            matchManager.AddPlayerToTeam(1, gamepad, bypassGamepadAssignment: true);
             hasEnoughPlayers = true;
         }
 

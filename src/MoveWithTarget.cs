@@ -37,6 +37,6 @@ public class MoveWithTarget : MonoBehaviour {
 
     // Velocity is proportional to the remaining gap, e.g. gap 2 and speed 3 gives 6 units per
     // second, easing in as it nears.
-    m_rb.velocity = (Vector2)targetVec * m_followSpeed;
+    m_rb.velocity = targetVec * m_followSpeed;
   }
 }

@@ -11,7 +11,7 @@ public class Patrol : MonoBehaviour {
     /// every patrol shares one phase.
     /// </summary>
     void Update() {
-      Vector3 newPos = new Vector3(transform.position.x, transform.position.y, transform.position.z);
+      Vector3 newPos = transform.position;
       if (m_moveVertical) {
         float tweenLength = m_endBone.position.y - m_startBone.position.y;
         // PingPong bounces between 0 and tweenLength, e.g. start 2, end 6 oscillates 2 to 6; the

@@ -52,7 +52,7 @@ public class ScoreBar : MonoBehaviour {
   /// </summary>
   void OnScoreChanged(MatchManager.Team team, int newScore, int newScoreDiff) {
     var scoreToWin = m_matchManager.GetScoreToWin();
-    m_progressUv = (float)newScoreDiff / (float)scoreToWin / 2f + 0.5f;
+    m_progressUv = (float)newScoreDiff / scoreToWin / 2f + 0.5f;
 
     Vector3 trackLength = m_rightEdgeBone.localPosition - m_leftEdgeBone.localPosition;
     Vector3 targetPosition = m_leftEdgeBone.localPosition + trackLength * m_progressUv;

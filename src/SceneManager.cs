@@ -56,7 +56,7 @@ public class SceneManager : Singleton<SceneManager> {
     /// </summary>
     private IEnumerator StartSceneCoroutine(SceneType sceneType) {
         if (Singleton<AnimationManager>.Get() != null) {
-            Singleton<AnimationManager>.Get().SetPostProcessFade(4f);
+            Singleton<AnimationManager>.Get().SetPostProcessFade(AnimationManager.MaxFade);
         }
 
         int targetSceneIndex = m_scenes.FindIndex((NamedScene scene) => { return scene.Type == sceneType; });
